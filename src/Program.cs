@@ -91,7 +91,7 @@ namespace wottinystats
             try
             {
                 var sr = new StreamReader(fnTemplate);
-                sTemplate = sr.ReadLine();
+                sTemplate = sr.ReadLine() ?? "";
                 Console.WriteLine("Loaded line template from " + fnTemplate);
             }
             catch (Exception)

@@ -22,7 +22,7 @@ for _ in $(seq 50); do grep -q listening stub.log && break; sleep 0.1; done
 export http_proxy="http://$(sed -n 's/^listening on //p' stub.log)"
 
 passed=0 failed=0 errors=""
-run() { LANG=${lang:-en_US.UTF-8} "$BIN" "$@" > out.txt 2>&1; rc=$?; }
+run() { local l=${lang:-en_US.UTF-8}; LC_ALL=$l LANG=$l "$BIN" "$@" > out.txt 2>&1; rc=$?; }
 content() { sed '1s/^\xEF\xBB\xBF//' "$1" | tr -d '\r'; }
 check() { [ "$1" = "$2" ] || errors+="  $3: expected [$2], got [$1]"$'\n'; }
 has() { grep -qF -- "$1" out.txt || errors+="  output lacks [$1]"$'\n'; }

@@ -92,6 +92,7 @@ namespace wottinystats
             {
                 var sr = new StreamReader(fnTemplate);
                 sTemplate = sr.ReadLine() ?? "";
+                sr.Close();
                 Console.WriteLine("Loaded line template from " + fnTemplate);
             }
             catch (Exception)
@@ -670,6 +671,8 @@ namespace wottinystats
                 }
                 line = sr1.ReadLine();
             }
+
+            sr1.Close();
 
             return tmpDicTankNames;
         }

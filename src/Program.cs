@@ -203,7 +203,7 @@ namespace wottinystats
             {
                 wc.Encoding = Encoding.UTF8;
 
-                int firstRecCnt = 0;
+                int pageItemCnt = 0;
                 int offset = 0;                
                 
                 //override sTemplate for user search
@@ -244,9 +244,9 @@ namespace wottinystats
                     // The search URL asks for 100 items a page, so a full page of 100 means more
                     // may follow; a short page, including zero, ends the loop. A total that is an
                     // exact multiple of 100 costs one extra request that returns an empty page.
-                    firstRecCnt = ((JArray)data["data"]["items"]).Count;
+                    pageItemCnt = ((JArray)data["data"]["items"]).Count;
 
-                    Console.WriteLine("Saving " + firstRecCnt + " result items to " + fnOUT);
+                    Console.WriteLine("Saving " + pageItemCnt + " result items to " + fnOUT);
 
                     foreach (JToken user in (JArray)data["data"]["items"])
                     {
@@ -256,9 +256,9 @@ namespace wottinystats
                         sw.WriteLine(s);
                     }
 
-                    offset += firstRecCnt;
+                    offset += pageItemCnt;
                 }
-                while (firstRecCnt == 100);
+                while (pageItemCnt == 100);
 
                 Console.WriteLine("Total  " + offset + " players found");
                 sw.Close();
@@ -272,12 +272,12 @@ namespace wottinystats
             Console.WriteLine("Loading user names from " + fnIN);
             Console.WriteLine("writing result to " + fnOUT);
 
-            String data1 = "";
+            String sUserLines = "";
 
-            StreamReader sr1;
+            StreamReader srIN;
             try
             {
-                sr1 = new StreamReader(fnIN, Encoding.UTF8);
+                srIN = new StreamReader(fnIN, Encoding.UTF8);
             }
             catch (Exception e)
             {
@@ -289,7 +289,7 @@ namespace wottinystats
 
             sw = OpenFNOUT(fnOUT);
             
-            String line = sr1.ReadLine();
+            String line = srIN.ReadLine();
             while (line != null)
             {
                 // check here our array of string
@@ -301,7 +301,7 @@ namespace wottinystats
                 {
                     Console.WriteLine("Wrong WOT user info provided: "+line);
                     Console.WriteLine("Correct format is ID-Name (i.e. 42897-GarmeZa)");
-                    line = sr1.ReadLine();
+                    line = srIN.ReadLine();
                     continue;
                 }
 
@@ -326,15 +326,15 @@ namespace wottinystats
                     // fields across the whole block at once.
                     foreach (JToken veh in (JArray)data["data"]["vehicles"])
                     {
-                        data1 += GetParsedTemplateString((JObject)veh, sLineTEMPLATE) + "\r\n";
+                        sUserLines += GetParsedTemplateString((JObject)veh, sLineTEMPLATE) + "\r\n";
                     }
-                    data1 = GetParsedTemplateString(data, data1);
+                    sUserLines = GetParsedTemplateString(data, sUserLines);
 
                     // Each player's tanks end up as several lines in one write, and the trailing
                     // newline is trimmed.
-                    sw.WriteLine(data1.Trim());
+                    sw.WriteLine(sUserLines.Trim());
                     // Reset so the next player's block does not include this player's lines.
-                    data1 = "";
+                    sUserLines = "";
                     Console.WriteLine(" Done.");
                 }
                 else
@@ -345,10 +345,10 @@ namespace wottinystats
                     else { Console.WriteLine(" Reason: Unknown, probably network error"); }
                 }
 
-                line = sr1.ReadLine();
+                line = srIN.ReadLine();
             }
 
-            sr1.Close();
+            srIN.Close();
             sw.Close();
 
             Environment.Exit(0);
@@ -637,10 +637,10 @@ namespace wottinystats
         {
             Dictionary<string, string> tmpDicTankNames = new Dictionary<string, string>();
 
-			StreamReader sr1 = null;
+			StreamReader sr = null;
 
             try{
-                sr1 = new StreamReader(pFileName, Encoding.UTF8);
+                sr = new StreamReader(pFileName, Encoding.UTF8);
             }
 			catch(Exception e)
 			{
@@ -649,7 +649,7 @@ namespace wottinystats
                 Environment.Exit(-1);
             }
             
-            String line = sr1.ReadLine();
+            String line = sr.ReadLine();
 
             while (line != null)
             {
@@ -669,10 +669,10 @@ namespace wottinystats
                     if (!tmpDicTankNames.ContainsKey(tmpKey))
                         tmpDicTankNames.Add(tmpKey, tmpVal);
                 }
-                line = sr1.ReadLine();
+                line = sr.ReadLine();
             }
 
-            sr1.Close();
+            sr.Close();
 
             return tmpDicTankNames;
         }

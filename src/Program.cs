@@ -173,7 +173,6 @@ namespace wottinystats
                 }
                 catch (Exception)
                 {
-                    result = "";
                     Console.WriteLine("Unable to load clan info for clan#"+dicArgs["clanid"]);
                     Environment.Exit(-5);
                 }
@@ -234,7 +233,6 @@ namespace wottinystats
                     }
                     catch (Exception)
                     {
-                        result = "";
                         Console.WriteLine("Unable to load search results for query:" + dicArgs["searchplayer"]);
                         Environment.Exit(-6);
                     }
@@ -294,7 +292,7 @@ namespace wottinystats
             {
                 // check here our array of string
 
-                var matchList = System.Text.RegularExpressions.Regex.Matches(line, @"(\d+)-(.*)");
+                var matchList = Regex.Matches(line, @"(\d+)-(.*)");
                 // The pattern is unanchored, so it matches the first run of digits followed by "-"
                 // anywhere in the line, and the name is everything after that dash.
                 if (matchList.Count == 0 || matchList[0].Groups.Count != 3)
@@ -309,7 +307,6 @@ namespace wottinystats
                 int iUID = Convert.ToInt32(matchList[0].Groups[1].Value);
                 String sUName = matchList[0].Groups[2].Value;
                 
-                String sLineTEMPLATE = sTemplate;
                 Console.Write("Processing "+sUName+" ... ");
 
                 String json_user = DownloadUserStatJSON(iUID, wc);
@@ -326,7 +323,7 @@ namespace wottinystats
                     // fields across the whole block at once.
                     foreach (JToken veh in (JArray)data["data"]["vehicles"])
                     {
-                        sUserLines += GetParsedTemplateString((JObject)veh, sLineTEMPLATE) + "\r\n";
+                        sUserLines += GetParsedTemplateString((JObject)veh, sTemplate) + "\r\n";
                     }
                     sUserLines = GetParsedTemplateString(data, sUserLines);
 
@@ -395,11 +392,11 @@ namespace wottinystats
             String key;
             String oVal;
             
-            String sBUILD = pTemplate+"";
+            String sBUILD = pTemplate;
 
             //data.name,data.level,data.membership_datetime, ...
-            var matchList = System.Text.RegularExpressions.Regex.Matches(pTemplate, @"\#(.*?)\#");
-            foreach (System.Text.RegularExpressions.Match mo in matchList)
+            var matchList = Regex.Matches(pTemplate, @"\#(.*?)\#");
+            foreach (Match mo in matchList)
             {
                 s = mo.Groups[1].Value.ToLowerInvariant();
                 JObject jo;
@@ -576,7 +573,6 @@ namespace wottinystats
             }
             catch (Exception)
             {
-                result = "";
                 return "";
             }
 
@@ -655,7 +651,7 @@ namespace wottinystats
             {
                 // check here our array of string
 
-                var matchList = System.Text.RegularExpressions.Regex.Matches(line, @"(.*?):(.*)");
+                var matchList = Regex.Matches(line, @"(.*?):(.*)");
                 if(matchList.Count == 0 || matchList[0].Groups.Count != 3)
                 {
                     Console.WriteLine("Wrong WOT Tank name info provided: "+line);
